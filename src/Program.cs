@@ -26,11 +26,11 @@ namespace TaskScheduleJobConverter
                 foreach (var jobFile in jobFiles)
                 {
                     // The task name is taken from the .job file name.
-                    string taskXMLName = Path.GetFileNameWithoutExtension(jobFile);
-                    string args2 = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskXMLName), QuoteArgument(un), QuoteArgument(pw));
+                    string taskName = Path.GetFileNameWithoutExtension(jobFile);
+                    string args2 = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskName), QuoteArgument(un), QuoteArgument(pw));
                     // This matches args2 except that the password is masked, so it never reaches
                     // the console.
-                    string displayArgs = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskXMLName), QuoteArgument(un), "********");
+                    string displayArgs = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskName), QuoteArgument(un), "********");
                     ProcessStartInfo start = new ProcessStartInfo("schtasksXP", args2);
                     start.UseShellExecute = false;
                     Console.WriteLine(start.FileName + " " + displayArgs);

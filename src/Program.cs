@@ -27,11 +27,11 @@ namespace TaskScheduleJobConverter
                 {
                     // The task name is taken from the .job file name.
                     string taskName = Path.GetFileNameWithoutExtension(jobFile);
-                    string args2 = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskName), QuoteArgument(un), QuoteArgument(pw));
-                    // This matches args2 except that the password is masked, so it never reaches
+                    string arguments = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskName), QuoteArgument(un), QuoteArgument(pw));
+                    // This matches arguments except that the password is masked, so it never reaches
                     // the console.
                     string displayArgs = string.Format(@"/change /TN {0} /RU {1} /RP {2}", QuoteArgument(taskName), QuoteArgument(un), "********");
-                    ProcessStartInfo start = new ProcessStartInfo("schtasksXP", args2);
+                    ProcessStartInfo start = new ProcessStartInfo("schtasksXP", arguments);
                     start.UseShellExecute = false;
                     Console.WriteLine(start.FileName + " " + displayArgs);
                     using Process proc = System.Diagnostics.Process.Start(start);

@@ -34,7 +34,7 @@ namespace TaskScheduleJobConverter
                     ProcessStartInfo start = new ProcessStartInfo("schtasksXP", arguments);
                     start.UseShellExecute = false;
                     Console.WriteLine(start.FileName + " " + displayArgs);
-                    using Process proc = System.Diagnostics.Process.Start(start);
+                    using Process proc = Process.Start(start);
                     // Tasks are changed one at a time. The exit code is not checked, so a failed
                     // change does not stop the loop.
                     proc.WaitForExit();
